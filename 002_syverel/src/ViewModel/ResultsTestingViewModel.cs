@@ -1,0 +1,412 @@
+using System;
+using System.Collections.Generic;
+using Acr.UserDialogs;
+using syverel.UI.Model;
+using System.Linq;
+using syverel.UI.Model.Repository;
+using OxyPlot;
+using OxyPlot.Series;
+using OxyPlot.Axes;
+using static OxyPlot.LineStyle;
+using Xamarin.Forms;
+using syverel.UI.Pages;
+using syverel.UI.Pages.TestPages;
+using syverel.UI.Resx;
+
+using syverel.UI.Extensions;
+
+namespace syverel.ViewModel
+{
+    /// <summary>
+    /// Shows one test's verdict and chart. Everything is derived when Test is assigned.
+    /// </summary>
+    public class ResultsTestingViewModel : BaseViewModel
+    {
+        
+
+        private string site;
+        public string Site
+        {
+            get { return site; }
+            set
+            {
+                SetProperty(ref site, value);
+            }
+        }
+
+        private string address;
+        public string Address
+        {
+            get { return address; }
+            set
+            {
+                SetProperty(ref address, value);
+            }
+        }
+
+        private string unit;
+        public string Unit
+        {
+            get { return unit; }
+            set
+            {
+                SetProperty(ref unit, value);
+            }
+        }
+
+        private string location;
+        public string Location
+        {
+            get { return location; }
+            set
+            {
+                SetProperty(ref location, value);
+            }
+        }
+
+        private string description;
+        public string Description
+        {
+            get { return description; }
+            set
+            {
+                SetProperty(ref description, value);
+            }
+        }
+
+        private string numResult;
+        public string NumResult
+        {
+            get { return numResult; }
+            set
+            {
+                SetProperty(ref numResult, value);
+            }
+        }
+
+        private string iconName;
+        public string IconName
+        {
+            get { return iconName; }
+            set
+            {
+                SetProperty(ref iconName, value);
+            }
+        }
+
+        private string textResult;
+        public string TextResult
+        {
+            get { return textResult; }
+            set
+            {
+                SetProperty(ref textResult, value);
+            }
+        }
+
+        PlotModel _chartModel;
+        public PlotModel ChartModel
+        {
+            get
+            {
+                return _chartModel;
+            }
+            set
+            {
+                SetProperty(ref _chartModel, value);
+            }
+        }
+
+        List<OxyPlot.DataPoint> dataPoints = new List<OxyPlot.DataPoint>();
+
+        List<DataPoint> datatable;
+        public List<DataPoint> DataTable
+        {
+            get
+            {
+                return datatable;
+            }
+            set
+            {
+                SetProperty(ref datatable, value);
+            }
+        }
+
+        bool invalid;
+        public bool Invalid
+        {
+            get { return invalid; }
+            set
+            {
+                SetProperty(ref invalid, value);
+            }
+        }
+
+        Test test;
+        public Test Test
+        {
+            get
+            {
+                return test;
+            }
+            set
+            {
+                // Each assignment appends series and axes to the same ChartModel and points to
+                // dataPoints. Neither is cleared here.
+                SetProperty(ref test, value);
+                LoadData();
+                CreateDataChart();
+
+            }
+        }
+
+        public ResultsTestingViewModel(IUserDialogs dialogs) : base(dialogs)
+        {
+            // Assigned to the field directly, so no change notification fires. The model instance
+            // is then reused for every chart.
+            _chartModel = new PlotModel
+            {
+                PlotMargins = new OxyThickness(30, 10, 0, 30),
+                LegendPlacement = LegendPlacement.Outside,
+                LegendPosition = LegendPosition.BottomCenter,
+                LegendOrientation = LegendOrientation.Vertical,
+                PlotAreaBorderColor = OxyColors.Transparent,
+                PlotAreaBorderThickness = new OxyThickness(1, 0, 0, 0)
+
+            };
+ 
+        }
+
+        private void LoadData()
+        {
+            Unit = Test.Room;
+            Location = Test.LocationDescription;
+            Description = Test.Comments;
+        }
+
+        private void CreateDataChart()
+        {
+            
+            string[] convertedData = BitConverter.ToString(Test.Data).Split('-');
+
+            // Indices up to 68 are read. A shorter payload only sets Invalid, leaving the chart
+            // empty and the earlier text fields unchanged.
+            if (convertedData.Length >= 70)
+            {
+                var r = 1;
+                var x = 0f;
+                NumResult = (Convert.ToInt32(convertedData[67], 16) - 55).ToString();
+
+                string tmp = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
+                Invalid = (new string(tmp.Reverse().ToArray())).Substring(1, 1) == "1";
+
+                // The green test comes before the Invalid check. A score under green shows the
+                // clear icon even when the invalid bit is set, while Invalid stays true.
+                if (int.Parse(NumResult) < int.Parse(Configuration.ThresholdGreen))
+                {
+                    IconName = "okgreen";
+                    TextResult = AppResources.NO_BEDBUGS;
+                }
+                else if (Invalid || (int.Parse(NumResult) >= int.Parse(Configuration.ThresholdGreen) && int.Parse(NumResult) < int.Parse(Configuration.ThresholdRed)))
+                {
+                    Invalid = true;
+                    IconName = "yellowquestion";
+                    TextResult = AppResources.ADDITIONAL_TESTING;
+                }
+                else if (int.Parse(NumResult) >= int.Parse(Configuration.ThresholdRed))
+                {
+                    IconName = "redbedbug";
+                    TextResult = AppResources.BEDBUGS_DETECTED;
+                }
+                DataTable = new List<DataPoint>();
+                // Readings come in groups of four per minute, and only the fourth of each group is
+                // kept. Bytes 31, 35 … 67 land at minutes 1 to 10. Byte 68 starts a fifth sample
+                // that is never stored.
+                for (var i = 28; i <= 68; i++)
+                {
+                    int currentValue = Convert.ToInt32(convertedData[i], 16) - 55;
+                    // This value is always overwritten, because r is always between 1 and 4.
+                    float minute = i - 28;
+
+                    if (r == 1)
+                    {
+                        minute = x + 0.25f;
+                    }
+                    if (r == 2)
+                    {
+                        minute = x + 0.50f;
+                    }
+                    if (r == 3)
+                    {
+                        minute = x + 0.75f;
+                    }
+                    if (r == 4)
+                    {
+                        minute = x + 1.00f;
+                        DataTable.Add(new DataPoint() { minute = minute, value = currentValue});
+                        dataPoints.Add(new OxyPlot.DataPoint(minute, currentValue));
+                    }
+
+                    if (r == 4)
+                    {
+                        r = 1;
+                        x++;
+                    }
+                    else
+                    {
+                        r++;
+                    }
+
+
+                }
+
+                // Drops minutes 1 to 4, leaving minutes 5 to 10. This matches the span of the
+                // threshold lines and bands.
+                dataPoints = dataPoints.Skip(4).ToList();
+
+                var series1 = new LineSeries
+                {
+                    Color = OxyColor.Parse("#cccccc"),
+                    StrokeThickness = 2,
+                    LineStyle = Solid,
+                    MarkerType = MarkerType.Circle,
+                    MarkerSize = 3,
+                    MarkerStroke = OxyColor.Parse("#000000"),
+                    MarkerFill = OxyColor.Parse("#000000"),
+
+                    ItemsSource = dataPoints,
+                };
+
+                // Select is lazy, so ThresholdRed is parsed when OxyPlot enumerates the points,
+                // not here. Range(5, 6) spans minutes 5 to 10.
+                var series2 = new LineSeries
+                {
+                    Color = OxyColor.Parse("#ff0000"),
+                    LineStyle = Solid,
+                    
+                    ItemsSource = new List<int>(Enumerable.Range(start: 5, count: 6)).Select(m => new OxyPlot.DataPoint(m, double.Parse(Configuration.ThresholdRed))),
+                    
+                };
+
+                var series3 = new LineSeries
+                {
+                    Color = OxyColor.Parse("#009d00"),
+                    LineStyle = Solid,
+                    
+                    ItemsSource = new List<int>(Enumerable.Range(start: 5, count: 6)).Select(m => new OxyPlot.DataPoint(m, double.Parse(Configuration.ThresholdGreen))),
+                };
+
+
+                // Fills between the green and red thresholds. The legend titles are fixed English
+                // text, not AppResources.
+                AreaSeries pinkSeries = new AreaSeries
+                {
+                    Color = OxyColor.Parse("#fffa9d"),
+                    StrokeThickness = 2,
+                    LineStyle = Solid,
+                    Title = "More testing needed",
+
+                    Color2 = OxyColors.Transparent
+
+
+                };
+                for (var i = 5; i <= 10; i++)
+                {
+                    pinkSeries.Points.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdGreen)));
+                    pinkSeries.Points2.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdRed)));
+                }
+
+                // Uses all ten readings, including minutes 1 to 4. Capped at 0, so the green band
+                // always reaches zero or below.
+                double dataMin = DataTable.Min(z => z.value);
+                dataMin = dataMin < 0 ? dataMin : 0;
+
+                AreaSeries greenSeries = new AreaSeries
+                {
+                    Color = OxyColor.Parse("#c4ffc4"),
+                    StrokeThickness = 2,
+                    LineStyle = Solid,
+                   
+                    Title = "No bed bugs",
+
+                    Color2 = OxyColors.Transparent
+
+                };
+                for (var i = 5; i <= 10; i++)
+                {
+                    greenSeries.Points.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdGreen)));
+                    greenSeries.Points2.Add(new OxyPlot.DataPoint(i, dataMin));
+                }
+
+                // dataMax is at least the score and at least the red threshold. Readings peaking
+                // at 62 with red at 40 give a band from 40 to 62. If nothing exceeds red, the band
+                // has zero height.
+                double dataMax = DataTable.Max(z => z.value);
+                dataMax = dataMax >= int.Parse(NumResult) ? dataMax : int.Parse(NumResult);
+                dataMax = dataMax <= double.Parse(Configuration.ThresholdRed) ? double.Parse(Configuration.ThresholdRed) : dataMax;
+
+                AreaSeries redSeries = new AreaSeries
+                {
+                    Color = OxyColor.Parse("#ffc4c4"),
+                    StrokeThickness = 2,
+                    LineStyle = Solid,
+                    
+                    Title = "Bed bugs detected",
+
+                    Color2 = OxyColors.Transparent
+
+                };
+                for (var i = 5; i <= 10; i++)
+                {
+                    redSeries.Points.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdRed)));
+                    redSeries.Points2.Add(new OxyPlot.DataPoint(i, dataMax));
+                }
+
+                // Uses only the plotted minutes 5 to 10. If all of them are at or above red, the
+                // axis starts at 0; otherwise it starts at the lowest plotted value.
+                double YMin = dataPoints.Min(p => p.Y) >= double.Parse(Configuration.ThresholdRed) ? 0 : dataPoints.Min(p => p.Y);
+
+                // OxyPlot draws series in list order, so the bands paint over the reading line and
+                // the threshold lines paint over the bands.
+                ChartModel.Series.Add(series1);
+                ChartModel.Series.Add(redSeries);
+                ChartModel.Series.Add(pinkSeries);
+                ChartModel.Series.Add(greenSeries);
+                ChartModel.Series.Add(series2);
+                ChartModel.Series.Add(series3);
+
+                // One gridline per minute, with zoom and pan disabled.
+                ChartModel.Axes.Add(new LinearAxis()
+                {
+                    AxislineStyle = Solid,
+                    MinorTickSize = 0,
+                    MajorGridlineStyle = Solid,
+                    MinorGridlineStyle = Solid,
+                    Position = AxisPosition.Bottom,
+                    MinorStep = 1,
+                    MajorStep = 1,
+                    Title = "Time (min)",
+                    IsZoomEnabled = false,
+                    IsPanEnabled = false,
+                });
+
+                // Only the minimum is fixed; the maximum is left to OxyPlot.
+                ChartModel.Axes.Add(new LinearAxis()
+                {
+                    Position = AxisPosition.Left,
+                    Title = "Bed bug residue",
+                    Minimum = YMin,
+                    IsZoomEnabled = false,
+                    IsPanEnabled = false
+                    
+                });
+
+            }
+            else
+            {
+                Invalid = true;
+            }
+        }
+
+    }
+}
