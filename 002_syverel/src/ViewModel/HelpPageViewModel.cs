@@ -1,6 +1,5 @@
 using System;
 using Acr.UserDialogs;
-using Plugin.Permissions.Abstractions;
 using System.Threading.Tasks;
 using syverel.UI.Services;
 using syverel.UI.Model;
@@ -14,7 +13,6 @@ using OxyPlot.Series;
 using OxyPlot.Axes;
 using static OxyPlot.LineStyle;
 using syverel.UI.Pages;
-using syverel.UI.Pages.TestPages;
 
 namespace syverel.ViewModel
 {

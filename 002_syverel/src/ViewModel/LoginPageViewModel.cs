@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using syverel.UI;
 using syverel.UI.Model.DTO;
+using syverel.UI.Model.Repository;
 using syverel.UI.Pages;
 using syverel.UI.Resx;
 using syverel.UI.Services;

@@ -1,6 +1,5 @@
 using System;
 using Acr.UserDialogs;
-using Plugin.Permissions.Abstractions;
 using System.Threading.Tasks;
 using syverel.UI;
 using syverel.UI.Services;
@@ -17,7 +16,6 @@ using OxyPlot.Series;
 using OxyPlot.Axes;
 using static OxyPlot.LineStyle;
 using syverel.UI.Pages;
-using syverel.UI.Pages.TestPages;
 using System.Collections.ObjectModel;
 
 namespace syverel.ViewModel

@@ -10,7 +10,7 @@ using OxyPlot.Axes;
 using static OxyPlot.LineStyle;
 using Xamarin.Forms;
 using syverel.UI.Pages;
-using syverel.UI.Pages.TestPages;
+using syverel.UI;
 using syverel.UI.Resx;
 
 using syverel.UI.Extensions;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using syverel.Core;
 using syverel.UI.Views;
 using syverel.ViewModel;
 using Share.Devices;
@@ -53,6 +52,11 @@ namespace syverel.UI.Pages
             await vm.Page_Disappearing();
         }
 
+
+        private async void collectionDev_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            await vm.ConnectOrDisconnect((DeviceListItem)e.Item);
+        }
 
         private void collectionDev_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {

@@ -1,4 +1,3 @@
-using syverel.UI.Renderers;
 using syverel.UI.Resx;
 using syverel.ViewModel;
 using FreshMvvm;
@@ -28,7 +27,7 @@ namespace syverel.UI.Pages
             var env = dbEnv.GetBackendEnvironment();
 
             // Every environment other than DEV, not just QA, loads the qa copy of the manual.
-            wvOriginal.Source = $"https://manual{(env == BackendEnvironment.DEV ? "dev" : "qa")}.storage.example/syverel_user_manual/index.html";
+            wvOriginal.Source = $"https://manual{(env == BackendEnvironment.Development ? "dev" : "qa")}.storage.example/syverel_user_manual/index.html";
 		}
     }
 }

@@ -3,16 +3,12 @@ using System.Diagnostics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 
 
 using FreshMvvm;
-using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Services;
 
 using syverel.ViewModel;
-using syverel.Models;
 
 using syverel.UI.Views;
 using Acr.UserDialogs;

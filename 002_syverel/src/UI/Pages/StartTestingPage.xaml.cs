@@ -2,7 +2,6 @@ using syverel.UI.Protocols.SD;
 using syverel.UI.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using syverel.SDTest.Model;
 using syverel.ViewModel.Pages.Testing;
 using FreshMvvm;
 using Acr.UserDialogs;

@@ -4,7 +4,6 @@ namespace syverel.UI.Pages
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlFilePath("Pages/WebViewPage.xaml")]
     public partial class WebViewPage : ContentPage
     {
         public Command AcceptCommand => new Command(async () =>

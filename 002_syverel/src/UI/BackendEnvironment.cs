@@ -1,0 +1,14 @@
+namespace syverel.UI
+{
+    /// <summary>
+    /// The servers the app talks to.
+    /// </summary>
+    public enum BackendEnvironment
+    {
+        Production,
+        PreProd,
+        Quality,
+        Development,
+        Custom
+    }
+}

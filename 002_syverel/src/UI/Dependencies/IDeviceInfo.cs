@@ -1,0 +1,7 @@
+namespace syverel.Dependencies
+{
+    public interface IDeviceInfo
+    {
+        string AppVersionName { get; }
+    }
+}

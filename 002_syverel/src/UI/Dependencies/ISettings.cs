@@ -1,0 +1,9 @@
+using syverel.UI;
+
+namespace syverel.Dependencies
+{
+    public interface ISettings
+    {
+        BackendEnvironment GetBackendEnvironment();
+    }
+}

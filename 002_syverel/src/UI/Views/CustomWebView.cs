@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace syverel.UI.Views
+{
+    public class CustomWebView : WebView
+    {
+    }
+}
