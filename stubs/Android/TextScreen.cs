@@ -28,6 +28,7 @@ namespace Xamarin.Forms.Platform.Android
 
         readonly List<object> dialogs = new List<object>(); // AlertArguments / ActionSheetArguments, last on top
         readonly HashSet<Page> hooked = new HashSet<Page>();
+        readonly List<Page> overlays = new List<Page>();    // modal pages and popups, last on top
         List<Page> shown = new List<Page>();                // the pages that have appeared, outermost first
         readonly UiThread ui = UiThread.Main ?? throw new InvalidOperationException("LoadApplication must run on the phone's UI thread");
         bool syncPosted, detached;
@@ -126,12 +127,13 @@ namespace Xamarin.Forms.Platform.Android
                 Enable(child, reachable);
         }
 
-        /// <summary>Main page, then the modal pages, then the popups: the last one is on top.</summary>
+        /// <summary>Main page, then the modal pages and popups in the order they came: the last one is on top.</summary>
         IEnumerable<Page> Layers()
         {
-            if (Application.MainPage != null) yield return Application.MainPage;
-            foreach (var page in Application.NavigationProxy.ModalStack) yield return page;
-            foreach (var page in PopupNavigation.Instance.PopupStack) yield return page;
+            var present = Application.NavigationProxy.ModalStack.Concat(PopupNavigation.Instance.PopupStack).ToList();
+            overlays.RemoveAll(p => !present.Contains(p));
+            overlays.AddRange(present.Where(p => !overlays.Contains(p)));
+            return Application.MainPage == null ? overlays.ToList() : Enumerable.Prepend(overlays, Application.MainPage).ToList();
         }
 
         static bool IsPopup(Page page) => PopupNavigation.Instance.PopupStack.Contains(page);
@@ -157,15 +159,14 @@ namespace Xamarin.Forms.Platform.Android
         public void Back()
         {
             RefuseWhileDialog("back");
-            var popups = PopupNavigation.Instance.PopupStack;
-            var modals = Application.NavigationProxy.ModalStack;
-            if (popups.Count > 0)
+            var top = Layers().LastOrDefault();
+            if (top != null && IsPopup(top))
             {
-                if (!popups[popups.Count - 1].SendBackButtonPressed()) PopupNavigation.Instance.PopAsync();
+                if (!top.SendBackButtonPressed()) PopupNavigation.Instance.PopAsync();
             }
-            else if (modals.Count > 0)
+            else if (top != null && top != Application.MainPage)
             {
-                if (!modals[modals.Count - 1].SendBackButtonPressed()) Application.NavigationProxy.PopModalAsync();
+                if (!top.SendBackButtonPressed()) Application.NavigationProxy.PopModalAsync();
             }
             else if (Application.MainPage == null || !Application.MainPage.SendBackButtonPressed())
                 throw new ScreenException("nothing to go back to (on a phone, back would now close the app)");
