@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Plugin.BLE;
 using StandInPhone;
 using syverel.UI;
 using syverel.UI.Model.Repository;
@@ -22,7 +23,6 @@ namespace syverel.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
             Environment.SetEnvironmentVariable("SYVEREL_BACKEND", backend);
-            Environment.SetEnvironmentVariable("PROBES_FILE", null);
         }
 
         /// <summary>Stores settings as a run before this one left them.</summary>
@@ -46,6 +46,43 @@ namespace syverel.Tests
         /// <summary>The navigation stack, bottom first.</summary>
         public Page[] Stack => Phone.OnUi(() => App.Navigation.NavigationStack.ToArray());
 
-        public void Dispose() => Phone?.Dispose();
+        /// <summary>Pairs the probe through the probe list and goes back to the main screen.</summary>
+        public void Pair(string probe)
+        {
+            Do("tap btnPair");
+            Do($"tap \"{probe}\"");
+            Do("back");
+        }
+
+        /// <summary>A probe frame: flags in byte 5, the minute readings plus 55 in bytes 28 to 68.</summary>
+        public static string Frame(int flags, params int[] readings)
+        {
+            var frame = new byte[70];
+            frame[5] = (byte)flags;
+            for (var i = 28; i <= 68; i++)
+                frame[i] = (byte)(readings[Math.Min((i - 28) / 4, readings.Length - 1)] + 55);
+            return Convert.ToHexString(frame);
+        }
+
+        /// <summary>Probes for the stand-in radio, each answering its frame.</summary>
+        public static void Probes(params (string Name, string Service, string Frame)[] probes)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "[" + string.Join(",", probes.Select((p, i) =>
+                $"{{\"name\":\"{p.Name}\",\"id\":\"{Guid.NewGuid()}\",\"service\":\"{p.Service}\","
+                + $"\"characteristic\":\"0000fff1-0000-1000-8000-00805f9b34fb\",\"frame\":\"{p.Frame}\"}}")) + "]");
+            Environment.SetEnvironmentVariable("PROBES_FILE", file);
+        }
+
+        public const string ProbeService = "0000fff0-0000-1000-8000-00805f9b34fb";
+
+        public void Dispose()
+        {
+            var adapter = CrossBluetoothLE.Current.Adapter;
+            foreach (var device in adapter.ConnectedDevices)
+                adapter.DisconnectDeviceAsync(device).Wait();
+            Phone?.Dispose();
+            Environment.SetEnvironmentVariable("PROBES_FILE", null);
+        }
     }
 }

@@ -43,7 +43,7 @@ namespace syverel.ViewModel
             if (!CanExecute())
                 return;
             isExecuting = true;
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            RaiseCanExecuteChanged();
             try
             {
                 await execute();
@@ -51,8 +51,13 @@ namespace syverel.ViewModel
             finally
             {
                 isExecuting = false;
-                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                RaiseCanExecuteChanged();
             }
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         bool ICommand.CanExecute(object parameter) => CanExecute();

@@ -198,7 +198,7 @@ namespace syverel.ViewModel
                 NumResult = (Convert.ToInt32(convertedData[67], 16) - 55).ToString();
 
                 string tmp = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
-                Invalid = (new string(tmp.Reverse().ToArray())).Substring(1, 1) == "1";
+                Invalid = (new string(tmp.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
 
                 // The green test comes before the Invalid check. A score under green shows the
                 // clear icon even when the invalid bit is set, while Invalid stays true.

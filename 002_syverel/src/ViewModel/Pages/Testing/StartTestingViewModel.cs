@@ -35,13 +35,13 @@ namespace syverel.ViewModel.Pages.Testing
         public StartTestingViewModel(IUserDialogs dialogs, BackendConnector bcn) : base(dialogs)
         {
             this.bcn = bcn;
-            AddTestCommand = new AsyncCommand(AddTest);
+            AddTestCommand = new AsyncCommand(AddTest, () => ReadyForTesting);
             ReadDataCommand = new AsyncCommand<object>(ReadData);
             ShowResultCommand = new AsyncCommand<object>(ShowResult);
             LoadLocations();
         }
 
-        public IAsyncCommand AddTestCommand { get; }
+        public AsyncCommand AddTestCommand { get; }
         public IAsyncCommand<object> ReadDataCommand { get; }
         public IAsyncCommand<object> ShowResultCommand { get; }
 
@@ -61,19 +61,19 @@ namespace syverel.ViewModel.Pages.Testing
         public string Unit
         {
             get => unit;
-            set { SetProperty(ref unit, value); OnPropertyChanged(nameof(ReadyForTesting)); }
+            set { SetProperty(ref unit, value); ReadyForTestingChanged(); }
         }
 
         public string Location
         {
             get => location;
-            set { SetProperty(ref location, value); OnPropertyChanged(nameof(ReadyForTesting)); }
+            set { SetProperty(ref location, value); ReadyForTestingChanged(); }
         }
 
         public string OtherLocation
         {
             get => otherLocation;
-            set { SetProperty(ref otherLocation, value); OnPropertyChanged(nameof(ReadyForTesting)); }
+            set { SetProperty(ref otherLocation, value); ReadyForTestingChanged(); }
         }
 
         public string Comments
@@ -84,6 +84,12 @@ namespace syverel.ViewModel.Pages.Testing
 
         public bool ReadyForTesting => !string.IsNullOrEmpty(Unit) && !string.IsNullOrEmpty(Location)
             && (Location != Other || !string.IsNullOrEmpty(OtherLocation));
+
+        void ReadyForTestingChanged()
+        {
+            OnPropertyChanged(nameof(ReadyForTesting));
+            AddTestCommand.RaiseCanExecuteChanged();
+        }
 
         async void LoadLocations()
         {
