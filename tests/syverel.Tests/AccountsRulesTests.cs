@@ -19,7 +19,7 @@ namespace syverel.Tests
     /// </summary>
     public class AccountsRulesTests
     {
-        class FakeHttp : IHTTPClient
+        internal class FakeHttp : IHTTPClient
         {
             public HTTPResponse Answer;
             public Task<HTTPResponse> Post(string url, string content) => Task.FromResult(Answer);

@@ -1,9 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using FreshMvvm;
+using syverel.Dependencies;
 using syverel.UI.Extensions;
 using syverel.UI.Model;
 using syverel.UI.Model.Repository;
+using syverel.UI.Services;
 using syverel.ViewModel;
 using Xunit;
 
@@ -60,6 +64,47 @@ namespace syverel.Tests
             Assert.True(vm.Invalid);
             Assert.Empty(vm.ChartModel.Series);
             Assert.Null(vm.NumResult);
+        }
+    
+        static async Task<Test> Previous(string frame, string timestamp = "2026-03-01T10:00:00+00:00")
+        {
+            FreshIOC.Container.Register<ISettings>(new syverel.Droid.Settings());
+            FreshIOC.Container.Register<IHTTPClient>(new AccountsRulesTests.FakeHttp
+            {
+                Answer = new HTTPResponse
+                {
+                    StatusCode = 200,
+                    Content = $"[{{\"resultData\":\"{frame}\",\"timestamp\":\"{timestamp}\",\"gpsLocation\":{{}}}}]"
+                }
+            });
+            var vm = new PreviousTestsViewModel(null);
+            await vm.GetPreviousTests();
+            return vm.PreviousTests.Single().test;
+        }
+
+        [Theory]
+        [InlineData(4, 19, false, false)]
+        [InlineData(6, 19, true, false)]
+        [InlineData(4, 20, true, false)]
+        [InlineData(4, 40, false, true)]
+        [InlineData(6, 40, true, true)]
+        [InlineData(1, 40, false, true)]
+        public async Task PreviousResultsAreGradedByTheirScoreAndInvalidBit(int flags, int score, bool invalid, bool infested)
+        {
+            var test = await Previous(TestApp.Frame(flags, score));
+
+            Assert.Equal(invalid, test.InValid);
+            Assert.Equal(infested, test.IsInfested);
+            Assert.Equal(TestStatus.Completed, test.Status);
+            Assert.Equal(TestMode.Previous, test.Mode);
+        }
+
+        [Fact]
+        public async Task AnUnreadableTimestampGivesTheEarliestDate()
+        {
+            var test = await Previous(TestApp.Frame(4, 12), "yesterday");
+
+            Assert.Equal(default(DateTimeOffset).LocalDateTime.ToString(), test.Date);
         }
     }
 }

@@ -1,7 +1,11 @@
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 using Backend;
 using Microsoft.AspNetCore.Builder;
+using syverel.UI;
 using Xunit;
 
 namespace syverel.Tests
@@ -34,6 +38,16 @@ namespace syverel.Tests
             app.Do("type enPass secret");
             app.Do("tap btnLogin");
             return app;
+        }
+
+        /// <summary>Saves a result for the logged-in user as the app does.</summary>
+        internal async Task Save(TestApp app, string unit, string timestamp, string frame)
+        {
+            var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", app.Phone.OnUi(() => Configuration.AuthenticationToken));
+            var result = $"{{\"comment\":\"\",\"finalResult\":0,\"resultData\":\"{frame}\",\"timestamp\":\"{timestamp}\","
+                + $"\"unit\":\"{unit}\",\"testLocation\":\"Kitchen\",\"gpsLocation\":{{\"accuracy\":0,\"lat\":0,\"lng\":0}}}}";
+            (await http.PostAsync(Url + "/api/testResults", new StringContent(result, Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
         }
     }
 }

@@ -17,13 +17,12 @@ namespace syverel.ViewModel
     }
 
     /// <summary>
-    /// A command that runs a Task; it cannot run again while it runs.
+    /// A command that runs a Task.
     /// </summary>
     public class AsyncCommand : IAsyncCommand
     {
         readonly Func<Task> execute;
         readonly Func<bool> canExecute;
-        bool isExecuting;
 
         public AsyncCommand(Func<Task> execute, Func<bool> canExecute = null)
         {
@@ -35,24 +34,13 @@ namespace syverel.ViewModel
 
         public bool CanExecute()
         {
-            return !isExecuting && (canExecute?.Invoke() ?? true);
+            return canExecute?.Invoke() ?? true;
         }
 
         public async Task ExecuteAsync()
         {
-            if (!CanExecute())
-                return;
-            isExecuting = true;
-            RaiseCanExecuteChanged();
-            try
-            {
+            if (CanExecute())
                 await execute();
-            }
-            finally
-            {
-                isExecuting = false;
-                RaiseCanExecuteChanged();
-            }
         }
 
         public void RaiseCanExecuteChanged()
@@ -69,7 +57,6 @@ namespace syverel.ViewModel
     {
         readonly Func<T, Task> execute;
         readonly Func<T, bool> canExecute;
-        bool isExecuting;
 
         public AsyncCommand(Func<T, Task> execute, Func<T, bool> canExecute = null)
         {
@@ -77,28 +64,17 @@ namespace syverel.ViewModel
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public bool CanExecute(T parameter)
         {
-            return !isExecuting && (canExecute?.Invoke(parameter) ?? true);
+            return canExecute?.Invoke(parameter) ?? true;
         }
 
         public async Task ExecuteAsync(T parameter)
         {
-            if (!CanExecute(parameter))
-                return;
-            isExecuting = true;
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-            try
-            {
+            if (CanExecute(parameter))
                 await execute(parameter);
-            }
-            finally
-            {
-                isExecuting = false;
-                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-            }
         }
 
         bool ICommand.CanExecute(object parameter) => CanExecute((T)parameter);

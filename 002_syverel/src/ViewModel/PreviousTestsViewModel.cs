@@ -121,8 +121,8 @@ namespace syverel.ViewModel
 
         /// <summary>
         /// Byte 67 minus 55 is the score, e.g. 0x50 (80) gives 25. Bit 1 of byte 5 flags an invalid
-        /// result, e.g. 0x06 is "110" and reads as set. Fewer than 68 bytes throws. A byte 5 of 0
-        /// or 1 gives a one-digit string, and Substring then throws.
+        /// result, e.g. 0x06 is "110" and reads as set; a byte 5 of 0 or 1 has the bit clear. Fewer
+        /// than 68 bytes throws.
         /// </summary>
         private Test ConvertResultToTest(Results r)
         {
@@ -130,7 +130,7 @@ namespace syverel.ViewModel
             string[] convertedData = BitConverter.ToString(data).Split('-');
             int tmpResult = (Convert.ToInt32(convertedData[67], 16) - 55);
             string tmpGreen = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
-            bool resultInvalid = (new string(tmpGreen.Reverse().ToArray())).Substring(1, 1) == "1";
+            bool resultInvalid = (new string(tmpGreen.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
             bool resultInfested = false;
 
             // The thresholds are parsed from strings on each use, and a non-numeric value throws
