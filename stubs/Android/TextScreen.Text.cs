@@ -185,8 +185,6 @@ namespace Xamarin.Forms.Platform.Android
                 var color = cell is ViewCell view ? Background(view.View) : null;
                 Add(cell, indent, $"row {i + 1}", color == null ? "" : $"(background {color})", row, $"row {i + 1}");
                 if (cell is ViewCell vc && vc.View != null) Walk(vc.View, indent + 1, row);
-                else if (cell is TextCell tc) Add(cell, indent + 1, "Text", tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " / " + tc.Detail), row, tc.Text, tc.Detail);
-                else Add(cell, indent + 1, cell.GetType().Name, null, row);
             }
         }
 
@@ -206,8 +204,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 case null: return "(none)";
                 case FileImageSource file: return file.File;
-                case UriImageSource uri: return uri.Uri?.ToString();
-                case FontImageSource font: return "glyph " + font.Glyph;
                 default: return "(" + source.GetType().Name + ")";
             }
         }

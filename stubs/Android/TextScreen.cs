@@ -77,7 +77,7 @@ namespace Xamarin.Forms.Platform.Android
 
         void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "MainPage" || e.PropertyName == "CurrentPage" || e.PropertyName == "Detail")
+            if (e.PropertyName == "MainPage" || e.PropertyName == "CurrentPage")
                 OnChanged(sender, e);
         }
 
@@ -145,9 +145,7 @@ namespace Xamarin.Forms.Platform.Android
             while (page != null && !chain.Contains(page))
             {
                 chain.Add(page);
-                page = page is IPageContainer<Page> container ? container.CurrentPage
-                    : page is FlyoutPage flyout ? flyout.Detail
-                    : null;
+                page = (page as IPageContainer<Page>)?.CurrentPage;
             }
             return chain;
         }

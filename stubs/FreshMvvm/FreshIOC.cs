@@ -1,4 +1,4 @@
-// Stand-in for FreshMvvm's FreshIOC: a container of registered instances and types.
+// Stand-in for FreshMvvm's FreshIOC: a container of registered instances.
 using System;
 using System.Collections.Generic;
 
@@ -7,8 +7,6 @@ namespace FreshMvvm
     public interface IFreshIOC
     {
         void Register<RegisterType>(RegisterType instance) where RegisterType : class;
-        void Register<RegisterType, RegisterImplementation>()
-            where RegisterType : class where RegisterImplementation : class, RegisterType, new();
         ResolveType Resolve<ResolveType>() where ResolveType : class;
     }
 
@@ -19,28 +17,19 @@ namespace FreshMvvm
 
     class Container : IFreshIOC
     {
-        readonly Dictionary<Type, Func<object>> registrations = new Dictionary<Type, Func<object>>();
+        readonly Dictionary<Type, object> registrations = new Dictionary<Type, object>();
 
         public void Register<RegisterType>(RegisterType instance) where RegisterType : class
         {
             lock (registrations)
-                registrations[typeof(RegisterType)] = () => instance;
-        }
-
-        public void Register<RegisterType, RegisterImplementation>()
-            where RegisterType : class where RegisterImplementation : class, RegisterType, new()
-        {
-            lock (registrations)
-                registrations[typeof(RegisterType)] = () => new RegisterImplementation();
+                registrations[typeof(RegisterType)] = instance;
         }
 
         /// <summary>An unregistered type resolves to null.</summary>
         public ResolveType Resolve<ResolveType>() where ResolveType : class
         {
-            Func<object> factory;
             lock (registrations)
-                registrations.TryGetValue(typeof(ResolveType), out factory);
-            return factory?.Invoke() as ResolveType;
+                return registrations.TryGetValue(typeof(ResolveType), out var instance) ? (ResolveType)instance : null;
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace Plugin.BLE.Abstractions
 {
-    public enum DeviceState { Disconnected, Connecting, Connected, Limited }
+    public enum DeviceState { Disconnected, Connected }
 }
 
 namespace Plugin.BLE.Abstractions.EventArgs
@@ -26,7 +26,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     public interface IAdapter
     {
         event EventHandler<DeviceEventArgs> DeviceDiscovered;
-        bool IsScanning { get; }
         IReadOnlyList<IDevice> ConnectedDevices { get; }
         Task StartScanningForDevicesAsync(CancellationToken cancellationToken = default);
         Task StopScanningForDevicesAsync();

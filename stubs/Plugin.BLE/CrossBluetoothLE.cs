@@ -44,7 +44,7 @@ namespace Plugin.BLE
             readonly List<IDevice> connected = new List<IDevice>();
 
             public event EventHandler<DeviceEventArgs> DeviceDiscovered;
-            public bool IsScanning { get; private set; }
+            bool isScanning;
             public IReadOnlyList<IDevice> ConnectedDevices { get { lock (connected) return connected.ToList(); } }
 
             public async Task StartScanningForDevicesAsync(CancellationToken cancellationToken = default)
@@ -53,21 +53,21 @@ namespace Plugin.BLE
                 if (string.IsNullOrEmpty(file))
                     file = Path.Combine(Path.GetDirectoryName(typeof(Adapter).Assembly.Location), "probes.json");
                 var probes = JsonConvert.DeserializeObject<List<Probe>>(File.ReadAllText(file));
-                IsScanning = true;
+                isScanning = true;
                 foreach (var probe in probes)
                 {
                     await Task.Delay(10, cancellationToken);
-                    if (!IsScanning)
+                    if (!isScanning)
                         break;
                     var device = ConnectedDevices.FirstOrDefault(d => d.Id == probe.Id) ?? new Device(probe);
                     DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = device });
                 }
-                IsScanning = false;
+                isScanning = false;
             }
 
             public Task StopScanningForDevicesAsync()
             {
-                IsScanning = false;
+                isScanning = false;
                 return Task.CompletedTask;
             }
 

@@ -9,14 +9,12 @@ namespace Rg.Plugins.Popup.Services
 {
     public class PopupNavigationEventArgs : EventArgs
     {
-        public PopupNavigationEventArgs(PopupPage page, bool isAnimated)
+        public PopupNavigationEventArgs(PopupPage page)
         {
             Page = page;
-            IsAnimated = isAnimated;
         }
 
         public PopupPage Page { get; }
-        public bool IsAnimated { get; }
     }
 
     public interface IPopupNavigation
@@ -47,7 +45,7 @@ namespace Rg.Plugins.Popup.Services
                 if (stack.Contains(page))
                     throw new InvalidOperationException("The page has already been pushed");
                 stack.Add(page);
-                Pushed?.Invoke(this, new PopupNavigationEventArgs(page, animate));
+                Pushed?.Invoke(this, new PopupNavigationEventArgs(page));
                 return Task.CompletedTask;
             }
 
@@ -57,7 +55,7 @@ namespace Rg.Plugins.Popup.Services
                     throw new IndexOutOfRangeException("No Page in PopupStack");
                 var page = stack[stack.Count - 1];
                 stack.RemoveAt(stack.Count - 1);
-                Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
+                Popped?.Invoke(this, new PopupNavigationEventArgs(page));
                 return Task.CompletedTask;
             }
 
