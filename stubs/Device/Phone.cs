@@ -3,6 +3,7 @@
 // pull and go back.
 using System;
 using System.Collections.Generic;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Linq;
 using System.Reflection;
@@ -112,8 +113,9 @@ namespace StandInPhone
             return (target, s.Substring(end + 1).Trim());
         }
 
-        /// <summary>Waits until, for 50 ms, the UI thread has run nothing, its queue is empty and no async
-        /// void method is running (or one waits for the user to answer a dialog). False after 15 s.</summary>
+        /// <summary>Waits until, for 50 ms, the UI thread has run nothing, its queue is empty, no async
+        /// void method is running (or one waits for the user to answer a dialog) and no HTTP request is
+        /// on its way. False after 15 s.</summary>
         public bool Settle()
         {
             var clock = Stopwatch.StartNew();
@@ -122,7 +124,7 @@ namespace StandInPhone
             while (clock.Elapsed < TimeSpan.FromSeconds(15))
             {
                 long processed = ui.ProcessedItems;
-                bool quiet = ui.IsIdle && (ui.OutstandingOperations <= 0 || App?.HasOpenDialog == true);
+                bool quiet = ui.IsIdle && (ui.OutstandingOperations <= 0 || App?.HasOpenDialog == true) && HttpWatch.InFlight == 0;
                 if (!quiet || processed != lastProcessed) quietSince = clock.Elapsed;
                 else if (clock.Elapsed - quietSince >= TimeSpan.FromMilliseconds(50)) return true;
                 lastProcessed = processed;
@@ -157,5 +159,29 @@ namespace StandInPhone
             }
             return 0;
         }
+    }
+    /// <summary>Counts the HTTP requests on their way, from System.Net.Http's diagnostic events.</summary>
+    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int inFlight;
+
+        static HttpWatch() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+        public static int InFlight => Volatile.Read(ref inFlight);
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+        }
+
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
     }
 }
