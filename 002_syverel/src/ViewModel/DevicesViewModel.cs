@@ -39,17 +39,21 @@ namespace syverel.ViewModel
         {
             var vm = new DevicesViewModel(dialogs);
             vm.adapter = FreshIOC.Container.Resolve<IAdapter>();
-            vm.adapter.DeviceDiscovered += vm.OnDeviceDiscovered;
             return Task.FromResult(vm);
         }
 
+        /// <summary>
+        /// Listens to the radio only while the page is shown: the adapter outlives the page.
+        /// </summary>
         public Task Page_Appearing()
         {
+            adapter.DeviceDiscovered += OnDeviceDiscovered;
             return ScanDevicesCommand.ExecuteAsync();
         }
 
         public async Task Page_Disappearing()
         {
+            adapter.DeviceDiscovered -= OnDeviceDiscovered;
             await adapter.StopScanningForDevicesAsync();
         }
 
