@@ -31,7 +31,7 @@ namespace syverel.Tests
 
         [Theory]
         [InlineData(4, 19, "okgreen", false)]
-        [InlineData(6, 19, "okgreen", true)]
+        [InlineData(6, 19, "yellowquestion", true)]
         [InlineData(4, 20, "yellowquestion", true)]
         [InlineData(4, 40, "redbedbug", false)]
         [InlineData(6, 40, "yellowquestion", true)]

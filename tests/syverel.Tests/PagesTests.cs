@@ -34,6 +34,24 @@ namespace syverel.Tests
         }
 
         [Fact]
+        public async Task AFailedFetchOfPreviousTestsCanBePulledAgain()
+        {
+            using var app = OnMainScreen();
+            await Save(app, "Unit 7", "2026-03-01T10:00:00+00:00", TestApp.Frame(4, 12));
+            var token = app.Phone.OnUi(() => Configuration.AuthenticationToken);
+            app.Phone.OnUi(() => Configuration.AuthenticationToken = "expired");
+
+            Assert.Contains("No previous tests.", app.Do("tap btnPrevious"));
+            var screen = app.Do("pull");
+            Assert.DoesNotContain("! the app threw", screen);
+            Assert.Contains("Invalid token", screen);
+            app.Do("tap OK");
+            app.Phone.OnUi(() => Configuration.AuthenticationToken = token);
+
+            Assert.Contains("Label: Unit 7", app.Do("pull"));
+        }
+
+        [Fact]
         public void WithoutResultsPreviousTestsSaySo()
         {
             using var app = OnMainScreen();

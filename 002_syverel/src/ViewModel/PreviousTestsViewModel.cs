@@ -85,10 +85,20 @@ namespace syverel.ViewModel
 
         private async Task Refresh()
         {
-            // If the fetch throws, IsRefreshing stays true.
             IsRefreshing = true;
-            await GetPreviousTests();
-            IsRefreshing = false;
+            try
+            {
+                await GetPreviousTests();
+            }
+            catch (BackendException e)
+            {
+                // The server could not be reached or refused: PreviousTests keeps its old contents.
+                await Dialogs.AlertAsync(e.Message);
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
 
 
         }
@@ -96,8 +106,8 @@ namespace syverel.ViewModel
      
 
         /// <summary>
-        /// Builds a fresh connector on each call. If the fetch throws, IsBusy stays set and
-        /// PreviousTests keeps its old contents.
+        /// Builds a fresh connector on each call. If the fetch throws, PreviousTests keeps its old
+        /// contents.
         /// </summary>
         public async Task GetPreviousTests()
         {
@@ -106,16 +116,22 @@ namespace syverel.ViewModel
 
             var bcn = new BackendConnector();
             IsBusy = true;
-            var lsPrev = await bcn.GetPreviousTests();
-
-            foreach (var p in lsPrev)
+            try
             {
-                tmpLS.Add(new TestItemViewModel(ConvertResultToTest(p)));
+                var lsPrev = await bcn.GetPreviousTests();
+
+                foreach (var p in lsPrev)
+                {
+                    tmpLS.Add(new TestItemViewModel(ConvertResultToTest(p)));
+                }
+
+
+                PreviousTests = new  ObservableCollection<TestItemViewModel>(tmpLS.OrderBy(z => z.Date));
             }
-
-
-            PreviousTests = new  ObservableCollection<TestItemViewModel>(tmpLS.OrderBy(z => z.Date));
-            IsBusy = false;
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
 

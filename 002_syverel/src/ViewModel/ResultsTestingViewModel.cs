@@ -200,9 +200,8 @@ namespace syverel.ViewModel
                 string tmp = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
                 Invalid = (new string(tmp.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
 
-                // The green test comes before the Invalid check. A score under green shows the
-                // clear icon even when the invalid bit is set, while Invalid stays true.
-                if (int.Parse(NumResult) < int.Parse(Configuration.ThresholdGreen))
+                // A frame marked invalid asks for more testing whatever its score.
+                if (!Invalid && int.Parse(NumResult) < int.Parse(Configuration.ThresholdGreen))
                 {
                     IconName = "okgreen";
                     TextResult = AppResources.NO_BEDBUGS;
