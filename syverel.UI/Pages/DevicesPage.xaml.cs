@@ -31,8 +31,7 @@ namespace syverel.UI.Pages
         /// </summary>
         public static Task<DevicesPage> CreateAsync()
         {
-            var ret = new DevicesPage();
-            return ret.InitializeAsync();
+            return new DevicesPage().InitializeAsync();
         }
 
         bool CanExecuteSubmit()

@@ -23,8 +23,8 @@ namespace syverel.UI.Pages
             BindingContext = vm;
             
             // Load webview
-            var dbEnv = FreshIOC.Container.Resolve<syverel.Dependencies.ISettings>();
-            var env = dbEnv.GetBackendEnvironment();
+            var settings = FreshIOC.Container.Resolve<syverel.Dependencies.ISettings>();
+            var env = settings.GetBackendEnvironment();
 
             // Every environment other than DEV, not just QA, loads the qa copy of the manual.
             wvOriginal.Source = $"https://manual{(env == BackendEnvironment.Development ? "dev" : "qa")}.storage.example/syverel_user_manual/index.html";

@@ -70,12 +70,11 @@ namespace syverel.UI.Pages {
                 // auth is assigned only on success. After a failure it keeps its previous value
                 // (null on first appearance), and the privacy popup below depends on it.
                 try {
-                    var response = await connector.VerifyToken(
+                    auth = await connector.VerifyToken(
                             new VerifyTokenRequest {
                                 AuthenticationToken = Configuration.AuthenticationToken,
                             }
                         );
-                    auth = response;
                 }
                 catch (BackendException e) {
                     // Connection errors keep the user on this page without clearing the settings.

@@ -8,7 +8,7 @@ namespace syverel.UI.Pages
     {
         public Command AcceptCommand => new Command(async () =>
         {
-            Util.Log.Debug(this, $".AcceptCommand Popping page");
+            Util.Log.Debug(this, ".AcceptCommand Popping page");
             await Navigation.PopModalAsync(true);
         });
 

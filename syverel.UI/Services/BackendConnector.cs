@@ -22,7 +22,7 @@ namespace syverel.UI.Services
         static string TAG = "BackendConnector";
 
         readonly string MobileAppUserDataPath = "/v2/mobileappuserdata";
-        readonly string RESETPASS_BODY = "/resetpassword";
+        readonly string ResetPasswordPath = "/resetpassword";
 
         /// <summary>
         /// VerifyToken appends "/" plus the token to this same path.
@@ -91,9 +91,6 @@ namespace syverel.UI.Services
         /// <returns></returns>
         public async Task<HTTPResponse> SaveResults(Test test)
         {
-            var localZone = TimeZoneInfo.Local;
-            var offset = localZone.GetUtcOffset(DateTime.UtcNow);
-
             HTTPResponse httpResponse = null;
             try
             {
@@ -120,7 +117,7 @@ namespace syverel.UI.Services
                 httpResponse = await ExecuteRequest(SYVERELAppEndPointHost + "/testResults",
                     testResultJson.ToString(Formatting.None), "POST");
             }
-            catch (BackendException bae)
+            catch (BackendException)
             {
                 // Failed uploads come back as a 500 response, not an exception, so callers check
                 // StatusCode. Other exception types still propagate.
@@ -131,7 +128,7 @@ namespace syverel.UI.Services
 
         }
 
-        // get a list of lacation to display in pick-up list
+        // get a list of locations to display in the pick-up list
         public virtual async Task<List<Location>> GetLocations()
         {
             // Declared outside the try so the catch can report the status.
@@ -166,7 +163,7 @@ namespace syverel.UI.Services
         {
             HTTPResponse resp = null;
 
-            Util.Log.Debug(TAG, ".GetLocations");
+            Util.Log.Debug(TAG, ".GetPreviousTests");
 
             try
             {
@@ -174,12 +171,12 @@ namespace syverel.UI.Services
 
                 List<Model.DTO.Results> res = JsonConvert.DeserializeObject<List<Model.DTO.Results>>(resp.Content);
 
-                Util.Log.Debug(TAG, ".GetLocations Completed");
+                Util.Log.Debug(TAG, ".GetPreviousTests Completed");
                 return res;
             }
             catch (Exception e)
             {
-                Util.Log.Exception(TAG, ".GetLocations Fatal failure during Sync ", e);
+                Util.Log.Exception(TAG, ".GetPreviousTests Fatal failure during Sync ", e);
                 throw new BackendException(e.Message) { HTTPStatusCode = resp?.StatusCode ?? (e as BackendException)?.HTTPStatusCode ?? 0 };
             }
         }
@@ -220,21 +217,21 @@ namespace syverel.UI.Services
         public async Task<HTTPResponse> UpdatePrivacyPolicy(string email)
         {
             // The auth token goes in the query string, not the body.
-            string path = UserMgmtEndPointHost + UserEndPointPathNotAuth + $"{email}" + "/update?token=" + Configuration.AuthenticationToken;
+            string path = UserMgmtEndPointHost + UserEndPointPathNotAuth + email + "/update?token=" + Configuration.AuthenticationToken;
 
             HTTPResponse httpResponse = null;
 
             try
             {
                 // Always sends true; this call only records acceptance.
-                Newtonsoft.Json.Linq.JObject tokensObj = new Newtonsoft.Json.Linq.JObject(
-                    new Newtonsoft.Json.Linq.JProperty("IsPrivacyPolicyAccepted", true)
+                JObject consent = new JObject(
+                    new JProperty("IsPrivacyPolicyAccepted", true)
                     );
 
-                httpResponse = await ExecuteRequest(path, tokensObj.ToString(Formatting.None), "PUT");
+                httpResponse = await ExecuteRequest(path, consent.ToString(Formatting.None), "PUT");
 
             }
-            catch (BackendException bae)
+            catch (BackendException)
             {
                 // As in SaveResults, a failure becomes a 500 response.
                 httpResponse = new HTTPResponse() { StatusCode = 500 };

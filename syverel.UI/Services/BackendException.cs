@@ -48,7 +48,7 @@ namespace syverel.UI.Services
             {
                 try
                 {
-                    var obj = JToken.Parse(input);
+                    JToken.Parse(input);
                     return true;
                 }
                 catch (JsonReaderException)

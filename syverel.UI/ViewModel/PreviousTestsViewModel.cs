@@ -11,6 +11,7 @@ using System.Linq;
 using syverel.UI.Model.DTO;
 using Newtonsoft.Json.Serialization;
 using syverel.UI.Model.Repository;
+using syverel.UI.Protocols.SD;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
@@ -112,21 +113,21 @@ namespace syverel.ViewModel
         public async Task GetPreviousTests()
         {
 
-            var tmpLS = new List<TestItemViewModel>();
+            var tests = new List<TestItemViewModel>();
 
             var bcn = new BackendConnector();
             IsBusy = true;
             try
             {
-                var lsPrev = await bcn.GetPreviousTests();
+                var previousResults = await bcn.GetPreviousTests();
 
-                foreach (var p in lsPrev)
+                foreach (var p in previousResults)
                 {
-                    tmpLS.Add(new TestItemViewModel(ConvertResultToTest(p)));
+                    tests.Add(new TestItemViewModel(ConvertResultToTest(p)));
                 }
 
 
-                PreviousTests = new  ObservableCollection<TestItemViewModel>(tmpLS.OrderBy(z => z.Date));
+                PreviousTests = new  ObservableCollection<TestItemViewModel>(tests.OrderBy(z => z.Date));
             }
             finally
             {
@@ -144,24 +145,24 @@ namespace syverel.ViewModel
         {
             byte[] data = r.resultData.StringToByteArray();
             string[] convertedData = BitConverter.ToString(data).Split('-');
-            int tmpResult = (Convert.ToInt32(convertedData[67], 16) - 55);
-            string tmpGreen = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
-            bool resultInvalid = (new string(tmpGreen.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
+            int score = (Convert.ToInt32(convertedData[67], 16) - SDProtocol.Offset);
+            string flagBits = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
+            bool resultInvalid = (new string(flagBits.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
             bool resultInfested = false;
 
             // The thresholds are parsed from strings on each use, and a non-numeric value throws
             // FormatException. Below green means clear. Green up to red forces invalid. At or
             // above red means infested.
-            if (tmpResult < int.Parse(Configuration.ThresholdGreen))
+            if (score < int.Parse(Configuration.ThresholdGreen))
             {
                 resultInfested = false;
             }
-            else if (tmpResult >= int.Parse(Configuration.ThresholdGreen) && tmpResult < int.Parse(Configuration.ThresholdRed))
+            else if (score >= int.Parse(Configuration.ThresholdGreen) && score < int.Parse(Configuration.ThresholdRed))
             {
                 resultInfested = false;
                 resultInvalid = true;
             }
-            else if (tmpResult >= int.Parse(Configuration.ThresholdRed))
+            else if (score >= int.Parse(Configuration.ThresholdRed))
             {
                 resultInfested = true;
             }

@@ -14,6 +14,7 @@ using syverel.UI;
 using syverel.UI.Resx;
 
 using syverel.UI.Extensions;
+using syverel.UI.Protocols.SD;
 
 namespace syverel.ViewModel
 {
@@ -191,14 +192,14 @@ namespace syverel.ViewModel
 
             // Indices up to 68 are read. A shorter payload only sets Invalid, leaving the chart
             // empty and the earlier text fields unchanged.
-            if (convertedData.Length >= 70)
+            if (convertedData.Length >= SDProtocol.FrameLength)
             {
-                var r = 1;
-                var x = 0f;
-                NumResult = (Convert.ToInt32(convertedData[67], 16) - 55).ToString();
+                var reading = 1;
+                var elapsedMinutes = 0f;
+                NumResult = (Convert.ToInt32(convertedData[67], 16) - SDProtocol.Offset).ToString();
 
-                string tmp = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
-                Invalid = (new string(tmp.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
+                string flagBits = Convert.ToString(Convert.ToInt32(convertedData[5], 16), 2);
+                Invalid = (new string(flagBits.Reverse().ToArray())).PadRight(2, '0').Substring(1, 1) == "1";
 
                 // A frame marked invalid asks for more testing whatever its score.
                 if (!Invalid && int.Parse(NumResult) < int.Parse(Configuration.ThresholdGreen))
@@ -223,37 +224,37 @@ namespace syverel.ViewModel
                 // that is never stored.
                 for (var i = 28; i <= 68; i++)
                 {
-                    int currentValue = Convert.ToInt32(convertedData[i], 16) - 55;
-                    // This value is always overwritten, because r is always between 1 and 4.
+                    int currentValue = Convert.ToInt32(convertedData[i], 16) - SDProtocol.Offset;
+                    // This value is always overwritten, because reading is always between 1 and 4.
                     float minute = i - 28;
 
-                    if (r == 1)
+                    if (reading == 1)
                     {
-                        minute = x + 0.25f;
+                        minute = elapsedMinutes + 0.25f;
                     }
-                    if (r == 2)
+                    if (reading == 2)
                     {
-                        minute = x + 0.50f;
+                        minute = elapsedMinutes + 0.50f;
                     }
-                    if (r == 3)
+                    if (reading == 3)
                     {
-                        minute = x + 0.75f;
+                        minute = elapsedMinutes + 0.75f;
                     }
-                    if (r == 4)
+                    if (reading == 4)
                     {
-                        minute = x + 1.00f;
+                        minute = elapsedMinutes + 1.00f;
                         DataTable.Add(new DataPoint() { minute = minute, value = currentValue});
                         dataPoints.Add(new OxyPlot.DataPoint(minute, currentValue));
                     }
 
-                    if (r == 4)
+                    if (reading == 4)
                     {
-                        r = 1;
-                        x++;
+                        reading = 1;
+                        elapsedMinutes++;
                     }
                     else
                     {
-                        r++;
+                        reading++;
                     }
 
 
@@ -263,7 +264,7 @@ namespace syverel.ViewModel
                 // threshold lines and bands.
                 dataPoints = dataPoints.Skip(4).ToList();
 
-                var series1 = new LineSeries
+                var readingSeries = new LineSeries
                 {
                     Color = OxyColor.Parse("#cccccc"),
                     StrokeThickness = 2,
@@ -278,27 +279,27 @@ namespace syverel.ViewModel
 
                 // Select is lazy, so ThresholdRed is parsed when OxyPlot enumerates the points,
                 // not here. Range(5, 6) spans minutes 5 to 10.
-                var series2 = new LineSeries
+                var redLineSeries = new LineSeries
                 {
                     Color = OxyColor.Parse("#ff0000"),
                     LineStyle = Solid,
                     
-                    ItemsSource = new List<int>(Enumerable.Range(start: 5, count: 6)).Select(m => new OxyPlot.DataPoint(m, double.Parse(Configuration.ThresholdRed))),
+                    ItemsSource = Enumerable.Range(start: 5, count: 6).Select(m => new OxyPlot.DataPoint(m, double.Parse(Configuration.ThresholdRed))),
                     
                 };
 
-                var series3 = new LineSeries
+                var greenLineSeries = new LineSeries
                 {
                     Color = OxyColor.Parse("#009d00"),
                     LineStyle = Solid,
                     
-                    ItemsSource = new List<int>(Enumerable.Range(start: 5, count: 6)).Select(m => new OxyPlot.DataPoint(m, double.Parse(Configuration.ThresholdGreen))),
+                    ItemsSource = Enumerable.Range(start: 5, count: 6).Select(m => new OxyPlot.DataPoint(m, double.Parse(Configuration.ThresholdGreen))),
                 };
 
 
                 // Fills between the green and red thresholds. The legend titles are fixed English
                 // text, not AppResources.
-                AreaSeries pinkSeries = new AreaSeries
+                AreaSeries yellowSeries = new AreaSeries
                 {
                     Color = OxyColor.Parse("#fffa9d"),
                     StrokeThickness = 2,
@@ -311,8 +312,8 @@ namespace syverel.ViewModel
                 };
                 for (var i = 5; i <= 10; i++)
                 {
-                    pinkSeries.Points.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdGreen)));
-                    pinkSeries.Points2.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdRed)));
+                    yellowSeries.Points.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdGreen)));
+                    yellowSeries.Points2.Add(new OxyPlot.DataPoint(i, double.Parse(Configuration.ThresholdRed)));
                 }
 
                 // Uses all ten readings, including minutes 1 to 4. Capped at 0, so the green band
@@ -363,16 +364,16 @@ namespace syverel.ViewModel
 
                 // Uses only the plotted minutes 5 to 10. If all of them are at or above red, the
                 // axis starts at 0; otherwise it starts at the lowest plotted value.
-                double YMin = dataPoints.Min(p => p.Y) >= double.Parse(Configuration.ThresholdRed) ? 0 : dataPoints.Min(p => p.Y);
+                double yMin = dataPoints.Min(p => p.Y) >= double.Parse(Configuration.ThresholdRed) ? 0 : dataPoints.Min(p => p.Y);
 
                 // OxyPlot draws series in list order, so the bands paint over the reading line and
                 // the threshold lines paint over the bands.
-                ChartModel.Series.Add(series1);
+                ChartModel.Series.Add(readingSeries);
                 ChartModel.Series.Add(redSeries);
-                ChartModel.Series.Add(pinkSeries);
+                ChartModel.Series.Add(yellowSeries);
                 ChartModel.Series.Add(greenSeries);
-                ChartModel.Series.Add(series2);
-                ChartModel.Series.Add(series3);
+                ChartModel.Series.Add(redLineSeries);
+                ChartModel.Series.Add(greenLineSeries);
 
                 // One gridline per minute, with zoom and pan disabled.
                 ChartModel.Axes.Add(new LinearAxis()
@@ -394,7 +395,7 @@ namespace syverel.ViewModel
                 {
                     Position = AxisPosition.Left,
                     Title = "Bed bug residue",
-                    Minimum = YMin,
+                    Minimum = yMin,
                     IsZoomEnabled = false,
                     IsPanEnabled = false
                     

@@ -15,7 +15,7 @@ namespace syverel.UI.Protocols.SD
         public static readonly Guid ResultCharacteristicId = Guid.Parse("0000fff1-0000-1000-8000-00805f9b34fb");
 
         public const int FrameLength = 70;
-        const int Offset = 55;
+        public const int Offset = 55;
 
         public static async Task<byte[]> ReadFrameAsync(IDevice device)
         {
