@@ -59,11 +59,11 @@ namespace syverel.ViewModel
         {
         }
 
-        public LoginPageViewModel(IUserDialogs dialogs, BackendConnector _bcn) : base(dialogs)
+        public LoginPageViewModel(IUserDialogs dialogs, BackendConnector bcn) : base(dialogs)
         {
             this.Error = "";
             this.ShowError = false;
-            bcn = _bcn;
+            this.bcn = bcn;
 
 
             LoginCommand = new AsyncCommand(Login, CanExecuteSubmit);
@@ -140,8 +140,8 @@ namespace syverel.ViewModel
                 if(!IsTest){ 
                     await App.Navigation.PushAsync(new MainPage(), false);
 
-                    var myPage = App.Navigation.NavigationStack.OfType<LoginPage>().FirstOrDefault();
-                    App.Navigation.RemovePage(myPage);
+                    var loginPage = App.Navigation.NavigationStack.OfType<LoginPage>().FirstOrDefault();
+                    App.Navigation.RemovePage(loginPage);
                 }
 
 
